@@ -38,4 +38,14 @@ namespace TicketCreator
         public string driveUrl { get; set; }
     }
 
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.Run(new MainForm(new IniFile(Path.Combine(Application.StartupPath, "settings.ini"))));
+        }
+    }
+
 }

@@ -94,8 +94,8 @@ namespace TicketCreator
             using var resp = await http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
             resp.EnsureSuccessStatusCode();
 
-            await using var fs = new FileStream(destinationFile, FileMode.Create, FileAccess.Write, FileShare.None);
-            await using var stream = await resp.Content.ReadAsStreamAsync();
+            using var fs = new FileStream(destinationFile, FileMode.Create, FileAccess.Write, FileShare.None);
+            using var stream = await resp.Content.ReadAsStreamAsync();
             await stream.CopyToAsync(fs);
         }
 
@@ -118,7 +118,7 @@ namespace TicketCreator
             using var sha = SHA256.Create();
             using var fs = File.OpenRead(filePath);
             var hash = sha.ComputeHash(fs);
-            var hex = Convert.ToHexString(hash); // upper-case
+            var hex = BitConverter.ToString(hash).Replace("-", ""); // upper-case
             // spaties en streepjes verwijderen, hoofdletterongevoelig vergelijken
             return string.Equals(hex, expectedHex.Replace(" ", "").Replace("-", ""), StringComparison.OrdinalIgnoreCase);
         }

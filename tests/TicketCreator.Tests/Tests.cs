@@ -1,0 +1,66 @@
+using System.Diagnostics;
+using System.Windows.Forms;
+using Ini;
+using Xunit;
+
+namespace TicketCreator.Tests
+{
+    public class TicketTests
+    {
+        // Sends a ticket with these files from the running window, as its Verzenden button does.
+        static MainForm Send(string url, string token, params byte[][] contents)
+        {
+            var ini = Path.GetTempFileName();
+            File.WriteAllText(ini, $"[Server]\nTicketUrl={url}/ticket\nToken={token}");
+            var form = new MainForm(new IniFile(ini)) { subject = { Text = "Printer" } };
+            foreach (var bytes in contents)
+            {
+                var file = Path.GetTempFileName();
+                File.WriteAllBytes(file, bytes);
+                form.files.Items.Add(file);
+            }
+            form.Shown += async (s, e) => { await form.SendAsync(); form.Close(); };
+            Application.Run(form);
+            return form;
+        }
+
+        [Fact]
+        public void SendsTicketWithTwoFiles()
+        {
+            using var server = new StubServer("--token geheim");
+            var contents = new[] { new byte[] { 0, 1, 255 }, new byte[] { 7 } };
+            var lines = Send(server.Url, "geheim", contents).status.Lines;
+            Assert.Equal("Ticket verzonden", lines[0]);
+            Assert.Equal(contents, lines.Skip(1).Select(l => File.ReadAllBytes(new Uri(l.Substring(l.IndexOf(": ") + 2)).LocalPath)));
+        }
+
+        [Fact]
+        public void WrongTokenShowsFailureAndStoresNothing()
+        {
+            using var server = new StubServer("--token geheim");
+            var tickets = Directory.CreateDirectory(Path.Combine(StubServer.Stubs, "tickets"));
+            int stored = tickets.GetDirectories().Length;
+            var form = Send(server.Url, "fout");
+            Assert.StartsWith("Verzenden mislukt", form.status.Text);
+            Assert.Contains("401", form.status.Text);
+            Assert.Equal(stored, tickets.GetDirectories().Length);
+            Assert.Equal("Printer", form.subject.Text);
+        }
+    }
+
+    // Starts stubs/server.py on a free port; disposing stops it.
+    sealed class StubServer : IDisposable
+    {
+        public static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
+        private readonly Process process;
+        public readonly string Url;
+
+        public StubServer(string args)
+        {
+            process = Process.Start(new ProcessStartInfo("python3", $"{Stubs}/server.py --port 0 {args}") { UseShellExecute = false, RedirectStandardOutput = true });
+            Url = process.StandardOutput.ReadLine();
+        }
+
+        public void Dispose() => process.Kill();
+    }
+}
