@@ -1,14 +1,20 @@
 #!/usr/bin/env python3
 """Stand-in for TicketCreator's support server, standard library only. POST /ticket stores the ticket's JSON
-and its decoded attachments in a new folder under stubs/tickets/ and answers [{"fileName", "driveUrl"}]."""
-import argparse, base64, json, os, pathlib, tempfile
+and its decoded attachments in a new folder under stubs/tickets/ and answers [{"fileName", "driveUrl"}].
+GET /update.json answers an update manifest for /TicketCreatorUpdate.exe, built from stubs/Installer.cs."""
+import argparse, base64, hashlib, json, os, pathlib, subprocess, tempfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 parser = argparse.ArgumentParser()
 parser.add_argument("--port", type=int, default=8080)
 parser.add_argument("--token")
+parser.add_argument("--version", default="0.0.0")
+parser.add_argument("--mandatory", action="store_true")
 args = parser.parse_args()
-tickets = pathlib.Path(__file__).resolve().parent / "tickets"
+stubs = pathlib.Path(__file__).resolve().parent
+tickets = stubs / "tickets"
+installer = pathlib.Path(tempfile.mkdtemp(), "TicketCreatorUpdate.exe")
+subprocess.run(["mcs", f"-out:{installer}", str(stubs / "Installer.cs")], check=True)
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -17,8 +23,20 @@ class Handler(BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(body)
 
+    def allowed(self):
+        return not args.token or self.headers["Authorization"] == "Bearer " + args.token
+
+    def do_GET(self):
+        exe = installer.read_bytes()
+        if self.path == "/TicketCreatorUpdate.exe":
+            return self.answer(200, exe)
+        if not self.allowed():
+            return self.answer(401)
+        self.answer(200, json.dumps({"Version": args.version, "Url": f"http://{self.headers['Host']}/TicketCreatorUpdate.exe",
+                                     "Mandatory": args.mandatory, "Sha256": hashlib.sha256(exe).hexdigest()}).encode())
+
     def do_POST(self):
-        if args.token and self.headers["Authorization"] != "Bearer " + args.token:
+        if not self.allowed():
             return self.answer(401)
         data = self.rfile.read(int(self.headers["Content-Length"]))
         tickets.mkdir(exist_ok=True)

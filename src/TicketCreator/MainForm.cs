@@ -25,6 +25,7 @@ namespace TicketCreator
                     files.Items.AddRange(dialog.FileNames);
             };
             send.Click += async (s, e) => await SendAsync();
+            Load += async (s, e) => await UpdateChecker.CheckAndOfferUpdateAsync(this, settings.Read("Server", "UpdateUrl"), settings.Read("Server", "Token"));
             var controls = new Control[] { new Label { Text = "Onderwerp" }, subject, new Label { Text = "Uw e-mailadres" }, email,
                 new Label { Text = "Omschrijving" }, body, new Label { Text = "Bijlagen" }, files, add, send, status };
             foreach (var c in controls)

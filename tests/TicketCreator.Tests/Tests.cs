@@ -5,7 +5,8 @@ using Xunit;
 
 namespace TicketCreator.Tests
 {
-    public class TicketTests
+    // One class: the update check's Application.Exit closes every open window.
+    public class Tests
     {
         // Sends a ticket with these files from the running window, as its Verzenden button does.
         static MainForm Send(string url, string token, params byte[][] contents)
@@ -19,9 +20,56 @@ namespace TicketCreator.Tests
                 File.WriteAllBytes(file, bytes);
                 form.files.Items.Add(file);
             }
-            form.Shown += async (s, e) => { await form.SendAsync(); form.Close(); };
-            Application.Run(form);
+            Run(form, form.SendAsync);
             return form;
+        }
+
+        static void Run(Form form, Func<Task> job)
+        {
+            form.Shown += async (s, e) => { await job(); form.Close(); };
+            Application.Run(form);
+        }
+
+        static bool offered;
+
+        // Answers the update dialog Yes, as a user would.
+        static Tests() => Application.Idle += (s, e) =>
+        {
+            foreach (var dialog in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Update beschikbaar").ToList())
+            {
+                offered = true;
+                dialog.DialogResult = DialogResult.Yes;
+            }
+        };
+
+        // Checks for an update as MainForm does; tells whether it was offered.
+        static bool CheckForUpdate(string version)
+        {
+            using var server = new StubServer("--version " + version);
+            offered = false;
+            var form = new Form();
+            Run(form, () => UpdateChecker.CheckAndOfferUpdateAsync(form, server.Url + "/update.json", null));
+            return offered;
+        }
+
+        [Fact]
+        public void NewerVersionIsDownloadedAndStarted()
+        {
+            var log = Path.Combine(Path.GetTempPath(), "TicketCreatorUpdate.log");
+            File.Delete(log);
+            Assert.True(CheckForUpdate("99.0.0"));
+            for (int i = 0; i < 100 && !File.Exists(log); i++)
+                Thread.Sleep(100);
+            Assert.Equal("/VERYSILENT /SUPPRESSMSGBOXES /NORESTART", File.ReadAllText(log));
+        }
+
+        [Fact]
+        public void SameVersionIsNotDownloaded()
+        {
+            var installer = Path.Combine(Path.GetTempPath(), "TicketCreatorUpdate.exe");
+            File.Delete(installer);
+            Assert.False(CheckForUpdate("0.0.0"));
+            Assert.False(File.Exists(installer));
         }
 
         [Fact]
