@@ -1,5 +1,4 @@
-// Stand-in for TicketCreator's real setup program: it only writes the arguments that it was started with
-// to TicketCreatorUpdate.log in the temp folder, and exits.
+// Stand-in for TicketCreator's setup program: writes its arguments to TicketCreatorUpdate.log in the temp folder.
 using System.IO;
 
 class Installer

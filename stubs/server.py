@@ -1,7 +1,6 @@
 #!/usr/bin/env python3
-"""Stand-in for TicketCreator's support server, standard library only. POST /ticket stores the ticket's JSON
-and its decoded attachments in a new folder under stubs/tickets/ and answers [{"fileName", "driveUrl"}].
-GET /update.json answers an update manifest for /TicketCreatorUpdate.exe, built from stubs/Installer.cs."""
+"""Stand-in for TicketCreator's support server: POST /ticket stores a ticket and its files under stubs/tickets/;
+GET /update.json answers a manifest for /TicketCreatorUpdate.exe, built from Installer.cs."""
 import argparse, base64, hashlib, json, os, pathlib, subprocess, tempfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
@@ -12,7 +11,6 @@ parser.add_argument("--version", default="0.0.0")
 parser.add_argument("--mandatory", action="store_true")
 args = parser.parse_args()
 stubs = pathlib.Path(__file__).resolve().parent
-tickets = stubs / "tickets"
 installer = pathlib.Path(tempfile.mkdtemp(), "TicketCreatorUpdate.exe")
 subprocess.run(["mcs", f"-out:{installer}", str(stubs / "Installer.cs")], check=True)
 
@@ -39,8 +37,8 @@ class Handler(BaseHTTPRequestHandler):
         if not self.allowed():
             return self.answer(401)
         data = self.rfile.read(int(self.headers["Content-Length"]))
-        tickets.mkdir(exist_ok=True)
-        folder = pathlib.Path(tempfile.mkdtemp(dir=tickets))
+        (stubs / "tickets").mkdir(exist_ok=True)
+        folder = pathlib.Path(tempfile.mkdtemp(dir=stubs / "tickets"))
         (folder / "ticket.json").write_bytes(data)
         results = []
         for attachment in json.loads(data)["Attachments"]:

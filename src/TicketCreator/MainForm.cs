@@ -7,8 +7,8 @@ namespace TicketCreator
     public class MainForm : Form
     {
         private readonly IniFile settings;
-        internal readonly TextBox subject = new TextBox(), email = new TextBox(), status = new TextBox { Multiline = true, ReadOnly = true };
-        internal readonly TextBox body = new TextBox { Multiline = true, Height = 150 };
+        internal readonly TextBox subject = new TextBox(), email = new TextBox(), body = new TextBox { Multiline = true, Height = 150 },
+            status = new TextBox { Multiline = true, ReadOnly = true };
         internal readonly ListBox files = new ListBox { Height = 80 };
 
         public MainForm(IniFile settings)
@@ -16,8 +16,7 @@ namespace TicketCreator
             this.settings = settings;
             Text = "TicketCreator";
             ClientSize = new Size(480, 560);
-            var add = new Button { Text = "Bestanden toevoegen..." };
-            var send = new Button { Text = "Verzenden" };
+            Button add = new Button { Text = "Bestanden toevoegen..." }, send = new Button { Text = "Verzenden" };
             add.Click += (s, e) =>
             {
                 using var dialog = new OpenFileDialog { Multiselect = true };
@@ -53,8 +52,8 @@ namespace TicketCreator
                 var token = settings.Read("Server", "Token");
                 if (!string.IsNullOrWhiteSpace(token))
                     http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var content = new StringContent(JsonSerializer.Serialize(request), System.Text.Encoding.UTF8, "application/json");
-                using var resp = await http.PostAsync(settings.Read("Server", "TicketUrl"), content);
+                var json = new StringContent(JsonSerializer.Serialize(request), System.Text.Encoding.UTF8, "application/json");
+                using var resp = await http.PostAsync(settings.Read("Server", "TicketUrl"), json);
                 resp.EnsureSuccessStatusCode();
                 var results = JsonSerializer.Deserialize<List<UploadResult>>(await resp.Content.ReadAsStringAsync());
                 status.Text = "Ticket verzonden" + string.Concat(results.Select(r => $"\r\n{r.fileName}: {r.driveUrl}"));
