@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
-"""Stand-in for TicketCreator's support server: POST /ticket stores a ticket and its files under stubs/tickets/;
+"""Stand-in for TicketCreator's support server: POST /ticket stores tickets in stubs/tickets/;
 GET /update.json answers a manifest for /TicketCreatorUpdate.exe, built from Installer.cs."""
-import argparse, base64, hashlib, json, os, pathlib, subprocess, tempfile
+import argparse, base64, hashlib, json, pathlib, subprocess, tempfile, time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 parser = argparse.ArgumentParser()
@@ -16,8 +16,8 @@ subprocess.run(["mcs", f"-out:{installer}", str(stubs / "Installer.cs")], check=
 
 
 class Handler(BaseHTTPRequestHandler):
-    def answer(self, code, body=b""):
-        self.send_response(code)
+    def answer(self, body):
+        self.send_response(200)
         self.end_headers()
         self.wfile.write(body)
 
@@ -27,25 +27,25 @@ class Handler(BaseHTTPRequestHandler):
     def do_GET(self):
         exe = installer.read_bytes()
         if self.path == "/TicketCreatorUpdate.exe":
-            return self.answer(200, exe)
+            return self.answer(exe)
         if not self.allowed():
-            return self.answer(401)
-        self.answer(200, json.dumps({"Version": args.version, "Url": f"http://{self.headers['Host']}/TicketCreatorUpdate.exe",
-                                     "Mandatory": args.mandatory, "Sha256": hashlib.sha256(exe).hexdigest()}).encode())
+            return self.send_error(401)
+        self.answer(json.dumps({"Version": args.version, "Url": f"http://{self.headers['Host']}/TicketCreatorUpdate.exe",
+                                "Mandatory": args.mandatory, "Sha256": hashlib.sha256(exe).hexdigest()}).encode())
 
     def do_POST(self):
         if not self.allowed():
-            return self.answer(401)
+            return self.send_error(401)
         data = self.rfile.read(int(self.headers["Content-Length"]))
-        (stubs / "tickets").mkdir(exist_ok=True)
-        folder = pathlib.Path(tempfile.mkdtemp(dir=stubs / "tickets"))
+        folder = stubs / "tickets" / str(time.time_ns())
+        folder.mkdir(parents=True)
         (folder / "ticket.json").write_bytes(data)
         results = []
         for attachment in json.loads(data)["Attachments"]:
-            path = folder / os.path.basename(attachment["FileName"])
+            path = folder / attachment["FileName"]
             path.write_bytes(base64.b64decode(attachment["Base64Content"]))
             results.append({"fileName": path.name, "driveUrl": path.as_uri()})
-        self.answer(200, json.dumps(results).encode())
+        self.answer(json.dumps(results).encode())
 
 
 server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)

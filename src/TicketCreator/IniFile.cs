@@ -1,6 +1,6 @@
 namespace Ini
 {
-    // Leest [Section] en key=value regels zelf: kernel32 bestaat niet onder Mono.
+    // Eigen parser: kernel32 bestaat niet onder Mono.
     public class IniFile
     {
         private readonly string path;
@@ -12,12 +12,10 @@ namespace Ini
             string current = null;
             foreach (var line in File.ReadAllLines(path).Select(l => l.Trim()))
             {
-                int eq = line.IndexOf('=');
                 if (line.StartsWith("["))
                     current = line.Trim('[', ']');
-                else if (eq > 0 && string.Equals(current, section, StringComparison.OrdinalIgnoreCase)
-                         && string.Equals(line.Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
-                    return line.Substring(eq + 1).Trim();
+                else if (current == section && line.StartsWith(key + "="))
+                    return line.Substring(key.Length + 1).Trim();
             }
             return "";
         }

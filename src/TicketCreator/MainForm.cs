@@ -1,4 +1,3 @@
-using System.Net.Http.Headers;
 using System.Text.Json;
 using Ini;
 
@@ -15,7 +14,9 @@ namespace TicketCreator
         {
             this.settings = settings;
             Text = "TicketCreator";
-            ClientSize = new Size(480, 560);
+            using var graphics = CreateGraphics();
+            float scale = DpiHelper.GetScaleFactor(graphics);
+            ClientSize = new Size((int)(480 * scale), (int)(560 * scale));
             Button add = new Button { Text = "Bestanden toevoegen..." }, send = new Button { Text = "Verzenden" };
             add.Click += (s, e) =>
             {
@@ -51,7 +52,7 @@ namespace TicketCreator
                 using var http = new HttpClient();
                 var token = settings.Read("Server", "Token");
                 if (!string.IsNullOrWhiteSpace(token))
-                    http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                    http.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
                 var json = new StringContent(JsonSerializer.Serialize(request), System.Text.Encoding.UTF8, "application/json");
                 using var resp = await http.PostAsync(settings.Read("Server", "TicketUrl"), json);
                 resp.EnsureSuccessStatusCode();

@@ -1,11 +1,12 @@
 using System.Diagnostics;
+using System.Drawing;
 using System.Windows.Forms;
 using Ini;
 using Xunit;
 
 namespace TicketCreator.Tests
 {
-    // One class, run in turn: the update check's Application.Exit closes every window.
+    // One class: the update's Application.Exit closes all windows.
     public class Tests
     {
         // Answers the update dialog Yes, as a user would.
@@ -15,7 +16,7 @@ namespace TicketCreator.Tests
                 dialog.DialogResult = DialogResult.Yes;
         };
 
-        // Runs a job in the main window, opened with these [Server] settings.
+        // Runs a job in the main window with these [Server] settings.
         static MainForm Run(string settings, Func<MainForm, Task> job)
         {
             var ini = Path.GetTempFileName();
@@ -53,14 +54,21 @@ namespace TicketCreator.Tests
         }
 
         [Fact]
+        public void ScaleFactorFollowsDpi()
+        {
+            var bitmap = new Bitmap(1, 1);
+            bitmap.SetResolution(144, 144);
+            Assert.Equal(1.5f, DpiHelper.GetScaleFactor(Graphics.FromImage(bitmap)));
+        }
+
+        [Fact]
         public void SendsTicketWithTwoFiles()
         {
             using var server = new StubServer("--token geheim");
-            var contents = new[] { new byte[] { 0, 1, 255 }, new byte[] { 7 } };
-            var files = contents.Select(c => { var file = Path.GetTempFileName(); File.WriteAllBytes(file, c); return file; }).ToArray();
+            var files = new[] { typeof(Tests).Assembly.Location, Path.Combine(StubServer.Stubs, "server.py") };
             var lines = Run($"TicketUrl={server.Url}/ticket\nToken=geheim", form => { form.files.Items.AddRange(files); return form.SendAsync(); }).status.Lines;
             Assert.Equal("Ticket verzonden", lines[0]);
-            Assert.Equal(contents, lines.Skip(1).Select(l => File.ReadAllBytes(new Uri(l.Substring(l.IndexOf(": ") + 2)).LocalPath)));
+            Assert.Equal(files.Select(File.ReadAllBytes), lines.Skip(1).Select(l => File.ReadAllBytes(new Uri(l.Substring(l.IndexOf(": ") + 2)).LocalPath)));
         }
 
         [Fact]
@@ -69,26 +77,24 @@ namespace TicketCreator.Tests
             using var server = new StubServer("--token geheim");
             var tickets = Directory.CreateDirectory(Path.Combine(StubServer.Stubs, "tickets"));
             int stored = tickets.GetDirectories().Length;
-            var status = Run($"TicketUrl={server.Url}/ticket\nToken=fout", form => form.SendAsync()).status.Text;
-            Assert.StartsWith("Verzenden mislukt", status);
-            Assert.Contains("401", status);
+            Assert.Matches("^Verzenden mislukt: .*401", Run($"TicketUrl={server.Url}/ticket\nToken=fout", form => form.SendAsync()).status.Text);
             Assert.Equal(stored, tickets.GetDirectories().Length);
         }
     }
 
-    // Starts stubs/server.py on a free port; disposing stops it.
-    sealed class StubServer : IDisposable
+    // stubs/server.py on a free port, stopped on Dispose.
+    sealed class StubServer : Process
     {
-        public static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
-        readonly Process process;
+        public static readonly string Stubs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs");
         public readonly string Url;
 
         public StubServer(string args)
         {
-            process = Process.Start(new ProcessStartInfo("python3", $"{Stubs}/server.py --port 0 {args}") { UseShellExecute = false, RedirectStandardOutput = true });
-            Url = process.StandardOutput.ReadLine();
+            StartInfo = new ProcessStartInfo("python3", $"{Stubs}/server.py --port 0 {args}") { UseShellExecute = false, RedirectStandardOutput = true };
+            Start();
+            Url = StandardOutput.ReadLine();
         }
 
-        public void Dispose() => process.Kill();
+        protected override void Dispose(bool disposing) => Kill();
     }
 }
