@@ -1,7 +1,3 @@
-using System.Net.Http.Headers;
-using System.Security.Cryptography;
-using System.Text.Json;
-using System.Security.Cryptography.X509Certificates;
 using Ini;
 
 
